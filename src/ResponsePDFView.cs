@@ -163,6 +163,8 @@ namespace PDFView{
                 }
                 else
                 {
+                    // Go back to the byte after where this partial match began, so "%%PDF-" is found.
+                    iPos -= iMagicPos;
                     iMagicPos = 0;
                 }
                 iPos++;
