@@ -207,6 +207,7 @@ namespace PDFView.Tests
             string sDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(sDir);
             File.WriteAllText(Path.Combine(sDir, "xdg-open"), "#!/bin/sh\necho \"$1\" > \"$0.out\"\n");
+            // Under Mono the high bits set the Unix mode, here 0755.
             File.SetAttributes(Path.Combine(sDir, "xdg-open"), (FileAttributes)unchecked((int)0x80000000 | (0x1ED << 16)));
             Environment.SetEnvironmentVariable("PATH", sDir + ":" + Environment.GetEnvironmentVariable("PATH"));
 
