@@ -116,6 +116,9 @@ namespace Telerik.WinControls.UI
 
         public void Paint(Graphics g, Point ptScroll)
         {
+            Brush oInk = this.Selection.IsEmpty ? Brushes.Black : SystemBrushes.HighlightText;
+            FontFamily oFamily = FontFamily.GenericSansSerif;
+            float fAscentPerEm = (float)oFamily.GetCellAscent(FontStyle.Regular) / oFamily.GetEmHeight(FontStyle.Regular);
             float fTop = ptScroll.Y + iGap;
             for (int i = 0; i < this.arrSizes.Count; i++)
             {
@@ -123,15 +126,16 @@ namespace Telerik.WinControls.UI
                 g.FillRectangle(Brushes.White, fLeft, fTop, this.arrSizes[i].Width, fHeight);
                 foreach (Word oWord in this.arrWords[i])
                 {
-                    RectangleF rcWord = new RectangleF(fLeft + (float)oWord.BoundingBox.Left, fTop + fHeight - (float)oWord.BoundingBox.Top, (float)oWord.BoundingBox.Width, (float)oWord.BoundingBox.Height);
-                    if (!this.Selection.IsEmpty) g.FillRectangle(SystemBrushes.Highlight, rcWord);
-                    // Each letter is drawn in a plain font, from its own place on the baseline.
-                    using (Font oFont = new Font(FontFamily.GenericSansSerif, Math.Max(1f, (float)oWord.Letters[0].PointSize), GraphicsUnit.Pixel))
+                    if (!this.Selection.IsEmpty)
                     {
-                        float fAscent = oFont.Size * oFont.FontFamily.GetCellAscent(FontStyle.Regular) / oFont.FontFamily.GetEmHeight(FontStyle.Regular);
+                        g.FillRectangle(SystemBrushes.Highlight, fLeft + (float)oWord.BoundingBox.Left, fTop + fHeight - (float)oWord.BoundingBox.Top, (float)oWord.BoundingBox.Width, (float)oWord.BoundingBox.Height);
+                    }
+                    // Each letter is drawn in a plain font, from its own place on the baseline.
+                    using (Font oFont = new Font(oFamily, Math.Max(1f, (float)oWord.Letters[0].PointSize), GraphicsUnit.Pixel))
+                    {
                         foreach (Letter oLetter in oWord.Letters)
                         {
-                            g.DrawString(oLetter.Value, oFont, this.Selection.IsEmpty ? Brushes.Black : SystemBrushes.HighlightText, fLeft + (float)oLetter.StartBaseLine.X, fTop + fHeight - (float)oLetter.StartBaseLine.Y - fAscent, StringFormat.GenericTypographic);
+                            g.DrawString(oLetter.Value, oFont, oInk, fLeft + (float)oLetter.StartBaseLine.X, fTop + fHeight - (float)oLetter.StartBaseLine.Y - oFont.Size * fAscentPerEm, StringFormat.GenericTypographic);
                         }
                     }
                 }
