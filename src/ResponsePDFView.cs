@@ -113,10 +113,9 @@ namespace PDFView{
         public void ShowNotAPDFDocument()
         {
             EnsureReady();
-            using (Stream oStr = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("PDFView.NoDocument.pdf"))
-            {
-                oMyView.radPDF.LoadDocument(oStr);
-            }
+            // The viewer reads its pages on demand, so the stream is left open for it.
+            Stream oStr = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("PDFView.NoDocument.pdf");
+            oMyView.radPDF.LoadDocument(oStr);
         }
 
         /// <summary>
